@@ -1,0 +1,9 @@
+using DSAUtility;
+
+namespace DSAServiceHelper {
+    internal class Resolve {
+        internal static string GetUsersDownloadDirectory() {
+            return DownloadController.GetUsersDownloadDirectory();
+        }
+    }
+}

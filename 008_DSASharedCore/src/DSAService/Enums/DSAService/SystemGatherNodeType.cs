@@ -1,0 +1,9 @@
+namespace DSAServiceCore.Models
+{
+	public enum SystemGatherNodeType
+	{
+		Default,
+		WmiClassCollapse,
+		WmiClassInstances
+	}
+}

@@ -1,0 +1,8 @@
+namespace DSAServiceCore.Models
+{
+	public enum SystemGatherNodeWmiFilterType
+	{
+		None,
+		LogicalDisk
+	}
+}

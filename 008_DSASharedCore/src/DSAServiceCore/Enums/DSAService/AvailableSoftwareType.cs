@@ -1,0 +1,10 @@
+namespace DSAServiceCore.Models
+{
+	public enum AvailableSoftwareType
+	{
+		Driver,
+		Software,
+		Bios,
+		CustomOptaneRst
+	}
+}

@@ -1,0 +1,12 @@
+namespace DSAServiceCore.Models
+{
+	public enum SelfUpdateResult
+	{
+		Success,
+		NoUpdateNeeded,
+		FailedToGetServerVersion,
+		FailedToDownloadFile,
+		FailedToStartInstaller,
+		FailedToGetLocalVersion
+	}
+}

@@ -1,0 +1,16 @@
+namespace DSAServiceCore.Models
+{
+	public enum SystemGatherQueryType
+	{
+		Unknown,
+		Resources,
+		WmiProperties,
+		WmiProperty,
+		WmiComputerSystem,
+		WmiDriverProperty,
+		RegistryValue,
+		RegistryDotNetFrameworkVersions,
+		RegistryDefaultInternetBrowser,
+		RegistryInstalledInternetBrowsers
+	}
+}

@@ -1,0 +1,8 @@
+namespace DSAServiceCore.Models
+{
+	public enum SystemReportOutputType
+	{
+		Unknown,
+		Html
+	}
+}

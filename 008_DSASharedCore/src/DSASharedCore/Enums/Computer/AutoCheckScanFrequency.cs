@@ -1,0 +1,10 @@
+namespace DSASharedCore.Models
+{
+    public enum AutoCheckScanFrequency
+    {
+        Never,
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

@@ -1,0 +1,8 @@
+namespace DSASharedCore.Interfaces
+{
+    public interface ILogging
+    {
+        void ChangeLogDirectory(string directory);
+        string GetDefaultLoggingDirectory();
+    }
+}

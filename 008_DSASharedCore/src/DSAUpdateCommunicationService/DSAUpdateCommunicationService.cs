@@ -1,0 +1,12 @@
+using System.ServiceModel;
+using DSACore;
+
+namespace DSAUpdateCommunicationService
+{
+    [ServiceContract]
+    public interface ISelfUpdate
+    {
+        [OperationContract]
+        SelfUpdateResult SelfUpdate();
+    }
+}

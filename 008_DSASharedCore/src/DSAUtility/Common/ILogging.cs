@@ -1,0 +1,6 @@
+namespace DSAUtility.Interfaces {
+    public interface ILogging {
+        void ChangeLogDirectory(string directory);
+        string GetDefaultLoggingDirectory();
+    }
+}
