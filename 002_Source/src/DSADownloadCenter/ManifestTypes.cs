@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using OperatingSystem = DownloadCenterTypes.OperatingSystem;
+using OperatingSystem = DSADownloadCenter.DownloadCenterTypes.OperatingSystem;
 
 namespace DSADownloadCenter
 {

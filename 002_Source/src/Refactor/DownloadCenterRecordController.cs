@@ -4,10 +4,10 @@ using System.Linq;
 using System.Xml;
 using DSADownloadCenter.Resources;
 using DSAUtility;
-using DownloadCenterTypes;
+using static DSADownloadCenter.DownloadCenterTypes;
 using Errors = DSADownloadCenter.Resources.Errors;
 using Warnings = DSADownloadCenter.Resources.Warnings;
-using OperatingSystem = DownloadCenterTypes.OperatingSystem;
+using OperatingSystem = DSADownloadCenter.DownloadCenterTypes.OperatingSystem;
 
 namespace DSADownloadCenter.Refactor
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Torritix.EnterpriseSolutions.DownloadCenter.Common;
-using Torritix.EnterpriseSolutions.DownloadCenter.Manifest;
 using DSADownloadCenter.Resources;
 
 namespace DSADownloadCenter.Refactor
@@ -71,7 +69,7 @@ namespace DSADownloadCenter.Refactor
             }
 
             //Get the reboot type and loads it to the Manifest object
-            DownloadCenterTypes.RebootType rType;
+            ManifestTypes.RebootType rType;
             if (!XC.ReadRebootTypeValue(manifestXmlNode?["Reboot"], out rType))
             {
                 messageList.Add($"{Manifest.RecordId}: {Warnings.ManifestRebootTypeWarning}");
@@ -188,7 +186,7 @@ namespace DSADownloadCenter.Refactor
                 fErrors = true;
             }
             //Get the type value & add it to the Manifest Component
-            if (!XC.ReadComponentTypeValue(componentXmlNode?["Type"], out DownloadCenterTypes.ComponentType cType))
+            if (!XC.ReadComponentTypeValue(componentXmlNode?["Type"], out ManifestTypes.ComponentType cType))
             {
                 messageList.Add($"{recordId}: {Errors.ComponentTypeError}");
                 fErrors = true;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using DownloadCenterTypes;
-using OperatingSystem = DownloadCenterTypes.OperatingSystem;
+using static DSADownloadCenter.DownloadCenterTypes;
+using OperatingSystem = DSADownloadCenter.DownloadCenterTypes.OperatingSystem;
 
 namespace DSADownloadCenter
 {

@@ -2,8 +2,8 @@ using System;
 using System.Globalization;
 using System.Threading;
 using System.Xml;
-using DownloadCenterTypes;
-using OperatingSystem = DownloadCenterTypes.OperatingSystem;
+using static DSADownloadCenter.DownloadCenterTypes;
+using OperatingSystem = DSADownloadCenter.DownloadCenterTypes.OperatingSystem;
 
 namespace DSADownloadCenter
 {

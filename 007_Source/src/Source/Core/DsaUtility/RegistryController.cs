@@ -1,6 +1,6 @@
 namespace DSAUtility
 {
-    using DsaUtility;
+    using static DsaUtility;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;

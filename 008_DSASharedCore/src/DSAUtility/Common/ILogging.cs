@@ -1,6 +1,0 @@
-namespace DSAUtility.Interfaces {
-    public interface ILogging {
-        void ChangeLogDirectory(string directory);
-        string GetDefaultLoggingDirectory();
-    }
-}
