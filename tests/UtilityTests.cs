@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using DSAUtility;
 using Xunit;
@@ -17,10 +16,7 @@ namespace DSA.Tests
 
         private static void Link(string target, string link)
         {
-            using (var process = Process.Start(new ProcessStartInfo("ln", $"-s \"{target}\" \"{link}\"") { UseShellExecute = false }))
-            {
-                process.WaitForExit();
-            }
+            TestSetup.Run("ln", $"-s \"{target}\" \"{link}\"");
         }
 
         [Fact]

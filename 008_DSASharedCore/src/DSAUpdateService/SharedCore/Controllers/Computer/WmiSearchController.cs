@@ -1,4 +1,4 @@
-using DsaSharedCore;
+using static DSAUtility.DsaUtility;
 using DSASharedCore.Models;
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace DSASharedCore.Controllers.Computer
     /// <summary>
     /// WMI search controller.
     /// </summary>
-    public sealed class WmiSearchController : LoggingBaseClass
+    public sealed class WmiSearchController : DSAUtility.LoggingBaseClass
     {
         /// <summary>
         /// Default WMI namespace
