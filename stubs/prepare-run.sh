@@ -2,8 +2,9 @@
 # Prepares a local run of DSA against the stand-ins, in a run folder:
 #   <run>/log/Test Data/  the sample Download Center catalog (data/catalog), which a beta build reads
 #                         instead of the vendor's servers, with the sizes and MD5 hashes of the files below
-#   <run>/web/<host>/...  what the web stand-in (WebStandIn.exe) serves: the driver files, made of the
-#                         stand-in installer (StandInInstaller.exe), plain, zipped, or padded to 4 MB
+#   <run>/web/<host>/...  what the web stand-in (WebStandIn.exe) serves: the driver files and the DSA
+#                         installer, made of the stand-in installer (StandInInstaller.exe), plain, zipped,
+#                         or padded to 4 MB
 # and writes into Mono's registry (MONO_REGISTRY_PATH, when set, names its folder) the Windows facts the
 # programs read (.NET Framework release, installed DSA version, Windows release) and the log directory
 # setting <run>/log.
@@ -18,7 +19,8 @@ mirror="$run/web/downloadmirror.vendor.example"
 installer="$out/StandInInstaller.exe"
 [ -f "$installer" ] || { echo "build first: $installer is missing" >&2; exit 1; }
 
-mkdir -p "$log/Test Data" "$mirror"/{29001,29002,29003,29004,29006}
+mkdir -p "$log/Test Data" "$mirror"/{29001,29002,29003,29004,29006,dsa}
+cp "$installer" "$mirror/dsa/Intel-Driver-and-Support-Assistant-Installer.exe"
 cp "$installer" "$mirror/29003/lan_win7_64.exe"
 cp "$installer" "$mirror/29004/bt_win10_64.exe"
 cp "$installer" "$mirror/29006/lan_win10_64.exe"

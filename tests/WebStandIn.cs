@@ -14,14 +14,18 @@ namespace DSA.Tests
     {
         private readonly Process _process;
 
-        public WebStandIn()
+        public WebStandIn() : this(TestSetup.RunWeb)
+        {
+        }
+
+        internal WebStandIn(string folder)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            _process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(TestSetup.OutFolder, "WebStandIn.exe")}\" \"{TestSetup.RunWeb}\" {Port} {2 * 1024 * 1024}")
+            _process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(TestSetup.OutFolder, "WebStandIn.exe")}\" \"{folder}\" {Port} {2 * 1024 * 1024}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

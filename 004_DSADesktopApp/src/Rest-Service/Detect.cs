@@ -94,7 +94,7 @@ namespace DSARestService
             {
                 var device = new Device
                 {
-                    Name = update.ComponentType != ManifestTypes.ComponentType.ManagementMechanism ? (update.DeviceName ?? Resources.Resources.UnknownDeviceName) : "BIOS",
+                    Name = update.ComponentType != ManifestTypes.ComponentType.BIOS ? (update.DeviceName ?? Resources.Resources.UnknownDeviceName) : "BIOS",
                     CurrentDriverVersion = update.DisplayInstalledVersion,
                     UnmodifiedCurrentDriverVersion = update.InstalledVersion,
                     Category = update.Category.ToString(),

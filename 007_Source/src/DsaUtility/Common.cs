@@ -1,4 +1,7 @@
+using System;
+using System.ServiceProcess;
 using DSAUtility.Interfaces;
+using Microsoft.Win32;
 
 namespace DSAUtility
 {
@@ -8,9 +11,20 @@ namespace DSAUtility
     public static class Common
     {
         /// <summary>
+        /// .NET Framework 4.8, the Release value of its registry key.
+        /// </summary>
+        private const int RequiredDotNetRelease = 528040;
+
+        private const int ServiceStartTimeoutSeconds = 30;
+
+        private const string DsaSubKey = @"Software\Intel\Driver and Support Assistant";
+
+        /// <summary>
         /// The build kind, decided by the entry assembly's version.
         /// </summary>
         public static IBuildKind BuildKind { get; } = new BuildKind();
+
+        public static string ProgramFilesDir => Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
         public static bool IsDevBuild()
         {
@@ -25,6 +39,66 @@ namespace DSAUtility
         public static bool IsProdBuild()
         {
             return BuildKind.IsProdBuild();
+        }
+
+        public static bool IsRequiredDotNetVersionInstalled()
+        {
+            try
+            {
+                using (var key = RegistryController.GetInstance().GetRegistryKey(RegistryHive.LocalMachine, RegistryController.DotNetFrameworkVersionsSubKey + @"v4\Full"))
+                {
+                    var release = key == null ? null : RegistryController.GetInstance().GetIntValue(key, "Release");
+                    return release >= RequiredDotNetRelease;
+                }
+            }
+            catch (Exception ex)
+            {
+                DsaUtility.Logging.TraceError("Failed to read the .NET Framework release", ex, typeof(Common));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The version of DSA that the installer registered, or null when DSA is not installed.
+        /// </summary>
+        public static string GetInstalledDsaVersion(out Exception exception)
+        {
+            exception = null;
+            try
+            {
+                return RegistryController.GetInstance().GetStringValue(RegistryHive.LocalMachine, DsaSubKey, "Version");
+            }
+            catch (Exception ex)
+            {
+                exception = ex;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Starts a Windows service and waits until it runs.
+        /// </summary>
+        public static bool StartService(string serviceName, out string errorMessage)
+        {
+            try
+            {
+                using (var service = new ServiceController(serviceName))
+                {
+                    if (service.Status != ServiceControllerStatus.Running)
+                    {
+                        service.Start();
+                        service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(ServiceStartTimeoutSeconds));
+                    }
+                }
+
+                errorMessage = null;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorMessage = $"Failed to start {serviceName}: {ex}";
+                return false;
+            }
         }
     }
 }

@@ -72,6 +72,28 @@ namespace DSACore
             }
         }
 
+        /// <summary>
+        /// A process's exit status keeps only the low 8 bits of its exit code on Unix: there the installers'
+        /// reboot codes arrive as 194 (3010) and 105 (1641).
+        /// </summary>
+        private static int ToWindowsExitCode(int exitCode)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                if (exitCode == (ERROR_SUCCESS_REBOOT_REQUIRED & 0xFF))
+                {
+                    return ERROR_SUCCESS_REBOOT_REQUIRED;
+                }
+
+                if (exitCode == (ERROR_SUCCESS_REBOOT_INITIATED & 0xFF))
+                {
+                    return ERROR_SUCCESS_REBOOT_INITIATED;
+                }
+            }
+
+            return exitCode;
+        }
+
         private void Install(AvailableSoftware software, InstallProgress progress, bool startScanIfRebootNeeded)
         {
             lock (_lock)
@@ -95,7 +117,7 @@ namespace DSACore
                 }
 
                 DsaUtility.Logging.TraceInformation($"Install of record {software.RecordId} exited with {exitCode}", GetType());
-                switch (exitCode)
+                switch (ToWindowsExitCode(exitCode))
                 {
                     case ERROR_SUCCESS:
                         progress.Status = InstallationStatus.Success;

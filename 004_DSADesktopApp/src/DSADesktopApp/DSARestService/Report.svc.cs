@@ -25,7 +25,7 @@ namespace DSARestService
 
             // Check if the file is safe to read
             FileHelper fileHelper = new FileHelper();
-            if (fileHelper.IsFileSafe(reportFilePath) != FileHelper.PathSafetyEnum.NormalFile)
+            if (fileHelper.IsFileSafe(reportFilePath) != FileHelper.PathSafetyEnum.SafeFile)
             {
                 throw new Exception($"{reportFilePath} is not a normal file");
             }

@@ -8,7 +8,7 @@ using DSAUtility;
 using LoggingBaseClass = DSAUtility.LoggingBaseClass;
 using Common = DSAUtility.Common;
 using DSACore;
-using DSACore.DsaApp;
+using static DSACore.DsaApp;
 using System.IO;
 
 namespace DSAUpdateService
@@ -280,7 +280,7 @@ namespace DSAUpdateService
 
             try
             {
-                if (new FileHelper().IsDirectorySafe(installerFilename) != FileHelper.PathSafetyEnum.SafeFile)
+                if (new FileHelper().IsFileSafe(installerFilename) != FileHelper.PathSafetyEnum.SafeFile)
                 {
                     throw new Exception(installerFilename + " is not safe");
                 }

@@ -6,7 +6,7 @@ using DSAUtility;
 using DSAUtility.Interfaces;
 using LoggingBaseClass = DSAUtility.LoggingBaseClass;
 using Common = DSAUtility.Common;
-using DSACore.DsaApp;
+using static DSACore.DsaApp;
 using DSACore.WcfModels;
 
 namespace DSAUpdateCommunicationService

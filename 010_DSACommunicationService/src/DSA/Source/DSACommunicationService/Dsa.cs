@@ -60,7 +60,7 @@ namespace DSACommunicationService
         /// <returns>The UI language code.</returns>
         public string GetCultureFromLanguageSetting(LanguageSetting languageSetting, string currentCultureName)
         {
-            return DsaApp.Localization.CultureStringFromLanguage(DsaApp.Settings.GetSupportedLanguageString(languageSetting != LanguageSetting.DEFAULT
+            return DsaApp.Localization.CultureStringFromLanguage(DsaApp.Settings.GetSupportedLanguageString(languageSetting != LanguageSetting.SystemDefault
                 ? (UserLanguage)languageSetting
                 : DsaApp.Settings.GetSupportedLanguage(languageSetting, currentCultureName)));
         }
@@ -186,7 +186,7 @@ namespace DSACommunicationService
             catch (Exception ex)
             {
                 DsaUtility.Logging.TraceError(ex, GetType(), "", "GetAutoCheckScanFrequencySetting");
-                return AutoCheckScanFrequency.DAILY;
+                return AutoCheckScanFrequency.Daily;
             }
         }
 
@@ -219,7 +219,7 @@ namespace DSACommunicationService
             catch (Exception ex)
             {
                 DsaUtility.Logging.TraceError(ex, GetType(), "", "GetLanguageSetting");
-                return LanguageSetting.DEFAULT;
+                return LanguageSetting.SystemDefault;
             }
         }
 
@@ -252,7 +252,7 @@ namespace DSACommunicationService
             catch (Exception ex)
             {
                 DsaUtility.Logging.TraceError(ex, GetType(), "", "GetSourceEnvironmentSetting");
-                return SourceEnvironment.PROD;
+                return SourceEnvironment.Production;
             }
         }
 
