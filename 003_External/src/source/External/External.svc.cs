@@ -9,7 +9,7 @@ using DSACore.Refactor.Controllers.Computer;
 using DSARestService;
 using DSAExternalService.Resources;
 using DSADownloadCenter;
-using DSADownloadCenter.ManifestTypes;
+using static DSADownloadCenter.ManifestTypes;
 
 namespace DSAExternalService
 {
