@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.ServiceProcess;
 using DSAUtility.Interfaces;
 using Microsoft.Win32;
@@ -19,12 +20,47 @@ namespace DSAUtility
 
         private const string DsaSubKey = @"Software\Intel\Driver and Support Assistant";
 
+        private const string WindowsVersionSubKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+
         /// <summary>
         /// The build kind, decided by the entry assembly's version.
         /// </summary>
         public static IBuildKind BuildKind { get; } = new BuildKind();
 
         public static string ProgramFilesDir => Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+
+        /// <summary>
+        /// True on Windows 10 (the registry's CurrentMajorVersionNumber), where toast notifications are shown.
+        /// </summary>
+        public static bool IsWin10
+        {
+            get
+            {
+                try
+                {
+                    using (var key = RegistryController.GetInstance().GetRegistryKey(RegistryHive.LocalMachine, WindowsVersionSubKey))
+                    {
+                        return key != null && RegistryController.GetInstance().GetIntValue(key, "CurrentMajorVersionNumber") == 10;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DsaUtility.Logging.TraceError("Failed to read the Windows version", ex, typeof(Common));
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when an update of DSA has been installed over the running one: the installer registered
+        /// another version than this program's, whose files are replaced when the system restarts.
+        /// </summary>
+        public static bool IsUpdateInstall()
+        {
+            var installedVersion = GetInstalledDsaVersion(out _);
+            var runningVersion = (Assembly.GetEntryAssembly() ?? typeof(Common).Assembly).GetName().Version.ToString();
+            return installedVersion != null && installedVersion != runningVersion;
+        }
 
         public static bool IsDevBuild()
         {

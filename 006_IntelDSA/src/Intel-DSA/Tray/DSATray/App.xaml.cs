@@ -185,7 +185,7 @@ namespace DSATray
             {
                 Application.Current.Shutdown();
             }
-            DsaUtility.Logging.Initialize(storageDirectory, "Tray.log", isSwitchDiagnosticsListener: false, isSwitchTraceLevel: false);
+            DsaUtility.Logging.Initialize(storageDirectory, "Tray.log", false, false);
             _logInitialized = true;
             var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             DsaUtility.Logging.TraceInformation("Started version " + version, GetType());

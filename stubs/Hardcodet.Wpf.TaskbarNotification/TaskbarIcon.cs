@@ -1,0 +1,37 @@
+// Stand-in for Hardcodet.Wpf.TaskbarNotification (the WPF NotifyIcon package, not served by a registry here):
+// the notification-area icon of the Windows shell, which cannot be had off Windows. It keeps the members
+// DSATray calls: the tooltip, the context menu and data context it inherits, balloon tips, disposal.
+using System;
+using System.Diagnostics;
+using System.Windows;
+
+namespace Hardcodet.Wpf.TaskbarNotification
+{
+    public enum BalloonIcon
+    {
+        None,
+        Info,
+        Warning,
+        Error,
+    }
+
+    public class TaskbarIcon : FrameworkElement, IDisposable
+    {
+        public string ToolTipText { get; set; }
+
+        public bool IsDisposed { get; private set; }
+
+        /// <summary>
+        /// Shows a balloon tip by the icon; here it is traced.
+        /// </summary>
+        public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
+        {
+            Trace.WriteLine($"Balloon tip ({symbol}): {title}: {message}");
+        }
+
+        public void Dispose()
+        {
+            IsDisposed = true;
+        }
+    }
+}
