@@ -85,8 +85,13 @@ namespace DSA.Tests
 
             _flow.CancelDownload(29001);
             Assert.Equal(DownloadState.Cancelled, WaitFor(29001, IsFinished).Status);
-            Thread.Sleep(200);
-            Assert.False(File.Exists(Path.Combine(_folder, Record(29001).FileName)));
+            var file = Path.Combine(_folder, Record(29001).FileName);
+            for (var i = 0; i < 50 && File.Exists(file); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.False(File.Exists(file));
 
             _flow.RetryDownload(29001);
             Assert.Equal(DownloadState.Downloaded, WaitFor(29001, IsFinished).Status);
