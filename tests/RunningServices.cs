@@ -119,11 +119,15 @@ namespace DSA.Tests
             {
                 if (File.Exists(lockFile))
                 {
-                    Run("kill", File.ReadAllText(lockFile).Trim());
+                    var pid = File.ReadAllText(lockFile).Trim();
+                    Run("kill", pid);
+                    for (var i = 0; i < 100 && Run("kill", "-0 " + pid) == 0; i++)
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
             }
 
-            Thread.Sleep(1000);
             _web.Dispose();
         }
 

@@ -19,8 +19,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
     {
         public string ToolTipText { get; set; }
 
-        public bool IsDisposed { get; private set; }
-
         /// <summary>
         /// Shows a balloon tip by the icon; here it is traced.
         /// </summary>
@@ -29,9 +27,11 @@ namespace Hardcodet.Wpf.TaskbarNotification
             Trace.WriteLine($"Balloon tip ({symbol}): {title}: {message}");
         }
 
+        /// <summary>
+        /// Removes the icon from the notification area; here there is none to remove.
+        /// </summary>
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 }

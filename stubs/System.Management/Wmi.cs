@@ -21,12 +21,12 @@ namespace System.Management
 
     public class ManagementScope
     {
+        /// <summary>
+        /// The namespace; the machine description holds the classes of one namespace.
+        /// </summary>
         public ManagementScope(string path)
         {
-            Path = path;
         }
-
-        public string Path { get; }
     }
 
     public class ObjectQuery
@@ -77,8 +77,6 @@ namespace System.Management
         {
             _properties = properties;
         }
-
-        public int Count => _properties.Count;
 
         public IEnumerator GetEnumerator()
         {

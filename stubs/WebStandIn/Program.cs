@@ -65,14 +65,14 @@ namespace WebStandIn
                     var path = Path.GetFullPath(Path.Combine(_root, uri.Host, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/')));
                     if (parts[0] != "GET" || !path.StartsWith(_root + Path.DirectorySeparatorChar) || !File.Exists(path))
                     {
-                        Write(stream, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        Write(stream, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                         Console.WriteLine($"404 {uri}");
                         return;
                     }
 
                     using (var file = File.OpenRead(path))
                     {
-                        Write(stream, $"HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\nContent-Length: {file.Length}\r\nConnection: close\r\n\r\n");
+                        Write(stream, $"HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\nContent-Length: {file.Length}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                         var buffer = new byte[ChunkSize];
                         int read;
                         while ((read = file.Read(buffer, 0, buffer.Length)) > 0)
@@ -91,6 +91,28 @@ namespace WebStandIn
                 {
                     Console.WriteLine($"Failed: {ex.Message}");
                 }
+
+                CloseGracefully(client);
+            }
+        }
+
+        /// <summary>
+        /// Ends the response and waits for the client to close, so that the connection is not reset under it.
+        /// </summary>
+        private static void CloseGracefully(TcpClient client)
+        {
+            try
+            {
+                client.Client.Shutdown(SocketShutdown.Send);
+                client.Client.ReceiveTimeout = 5000;
+                var buffer = new byte[1024];
+                while (client.Client.Receive(buffer) > 0)
+                {
+                }
+            }
+            catch (SocketException)
+            {
+                // the client has gone
             }
         }
 
