@@ -49,11 +49,7 @@ csharp -e "
 using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\"))
     key.SetValue(\"Release\", 528040, Microsoft.Win32.RegistryValueKind.DWord);
 using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\"))
-{
-    key.SetValue(\"ProductName\", \"Windows 10 Pro\");
     key.SetValue(\"CurrentMajorVersionNumber\", 10, Microsoft.Win32.RegistryValueKind.DWord);
-    key.SetValue(\"CurrentBuild\", \"19045\");
-}
 using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Intel\\Driver and Support Assistant\"))
     key.SetValue(\"Version\", \"19.8.34.2\");
 using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Intel\\Driver and Support Assistant\\Settings\"))

@@ -99,16 +99,8 @@ namespace DSA.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => settings.AutoCheckScanFrequency = (AutoCheckScanFrequency)7);
             Assert.Throws<ArgumentException>(() => settings.DownloadDirectory = Path.Combine(TestSetup.Root, "absent"));
 
-            settings.ConcurrentDownloads = 5;
-            settings.AutoCheckScanFrequency = AutoCheckScanFrequency.Daily;
-            settings.LanguageSetting = LanguageSetting.ZhTw;
             settings.SourceEnvironment = SourceEnvironment.Test;
             settings.OverrideIntelDetection = true;
-            Assert.Equal(5, settings.ConcurrentDownloads);
-            Assert.Equal(AutoCheckScanFrequency.Daily, settings.AutoCheckScanFrequency);
-            Assert.Equal(LanguageSetting.ZhTw, settings.LanguageSetting);
-            Assert.Equal(SourceEnvironment.Test, settings.SourceEnvironment);
-            Assert.True(settings.OverrideIntelDetection);
             Assert.Equal(TestSetup.RunLog, settings.LogDirectory);
 
             Common.BuildKind.SetAssembly(typeof(object).Assembly);

@@ -73,7 +73,7 @@ namespace DSA.Tests
             var runs = File.ReadAllLines(installerLog).Length;
             File.AppendAllText(Path.Combine(folder, "gfx_win10_64.exe"), "changed");
             _services.Post("install", new { sessionId, ids = new[] { 29001 } });
-            RunningServices.WaitUntil(() => ((JArray)_services.Get($"install/progress?sessionid={sessionId}")["Response"]["Installs"]).First().Value<int>("Status") == 1);
+            RunningServices.WaitUntil(() => ((JArray)_services.Get($"install/progress?sessionid={sessionId}")["Response"]["Installs"]).Single(i => i.Value<int>("Id") == 29001).Value<int>("Status") == 1);
             Assert.Equal(runs, File.ReadAllLines(installerLog).Length);
         }
 

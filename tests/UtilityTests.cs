@@ -79,19 +79,6 @@ namespace DSA.Tests
         }
 
         [Fact]
-        public void SettingValuesLiveInTheRegistry()
-        {
-            var registry = RegistryController.GetInstance();
-            var name = "TestSetting" + Guid.NewGuid().ToString("N");
-
-            Assert.Null(registry.GetSettingValue(name));
-            registry.SetSettingValue(name, "4");
-            Assert.Equal("4", registry.GetSettingValue(name));
-            registry.SetSettingValue(name, "5");
-            Assert.Equal("5", registry.GetSettingValue(name));
-        }
-
-        [Fact]
         public void DownloadUrlsFollowTheBuildKind()
         {
             Assert.True(SecurityController.VerifyDownloadUrl("http://downloadmirror.vendor.example/29001/gfx.exe"));

@@ -117,7 +117,8 @@ namespace DSACore
                 }
 
                 DsaUtility.Logging.TraceInformation($"Install of record {software.RecordId} exited with {exitCode}", GetType());
-                switch (ToWindowsExitCode(exitCode))
+                exitCode = ToWindowsExitCode(exitCode);
+                switch (exitCode)
                 {
                     case ERROR_SUCCESS:
                         progress.Status = InstallationStatus.Success;
@@ -130,7 +131,7 @@ namespace DSACore
                             RegistryController.GetInstance().SetStartOnRebootFlag(true);
                         }
 
-                        progress.Status = InstallationStatus.AwaitingReboot;
+                        progress.Status = exitCode == ERROR_SUCCESS_REBOOT_INITIATED ? InstallationStatus.ImmediateReboot : InstallationStatus.AwaitingReboot;
                         break;
                     default:
                         progress.Status = InstallationStatus.Failed;

@@ -62,6 +62,11 @@ namespace DSATray
         /// </summary>
         private ServiceHost _trayCommunicationHost;
 
+        /// <summary>
+        /// When the user was last notified, once the tray has notified (the run-time appSettings are read-only)
+        /// </summary>
+        private long? _lastNotifiedTicks;
+
         public string CultureSetting { get; set; } = null;
         public string SystemCulture { get; private set; } = null;
 
@@ -322,6 +327,7 @@ namespace DSATray
             {
                 lastNotifiedTicks = DateTime.MinValue.Ticks;
             }
+            lastNotifiedTicks = _lastNotifiedTicks ?? lastNotifiedTicks;
 
             if (!lastCheckDetails.UserInitiatedScan &&
                 lastCheckDetails.Ticks > lastNotifiedTicks &&
@@ -333,7 +339,7 @@ namespace DSATray
                 //If new scan results are avaialable and there are updates available
                 //but we haven't notified the user then notify
                 NotifyUser(lastCheckDetails.AvailableUpdates);
-                ConfigurationManager.AppSettings[LAST_NOTIFIED_TICKS_SETTING] = DateTime.UtcNow.Ticks.ToString();
+                _lastNotifiedTicks = DateTime.UtcNow.Ticks;
             }
 
             //Re-check after delay

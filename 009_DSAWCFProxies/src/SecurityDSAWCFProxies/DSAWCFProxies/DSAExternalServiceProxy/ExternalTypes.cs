@@ -85,51 +85,103 @@ namespace DSAExternalServiceProxy
     [DataContract(Name = "AvailableUpdate", Namespace = "http://schemas.datacontract.org/2004/07/DSARestService.ClientModels")]
     public class AvailableUpdate
     {
-        [DataMember] public string DcRecordUrl { get; set; }
-        [DataMember] public string Description { get; set; }
-        [DataMember] public string DownloadUrl { get; set; }
-        [DataMember] public string ExtendedDescription { get; set; }
-        [DataMember] public long FileSize { get; set; }
-        [DataMember] public int Id { get; set; }
-        [DataMember] public bool Is4Id { get; set; }
-        [DataMember] public bool IsBlockedByDependency { get; set; }
-        [DataMember] public bool IsUpdate { get; set; }
-        [DataMember] public int LearnMoreRecordId { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string PreInstallMessage { get; set; }
-        [DataMember] public bool PreviouslyDownloaded { get; set; }
-        [DataMember] public string ReleaseDate { get; set; }
-        [DataMember] public bool RequirePreInstallOptIn { get; set; }
-        [DataMember] public bool ShowMessagePreInstall { get; set; }
-        [DataMember] public string UnmodifiedVersion { get; set; }
-        [DataMember] public bool UpdateAllowed { get; set; }
-        [DataMember] public string Version { get; set; }
+        [DataMember]
+        public string DcRecordUrl { get; set; }
+
+        [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
+        public string DownloadUrl { get; set; }
+
+        [DataMember]
+        public string ExtendedDescription { get; set; }
+
+        [DataMember]
+        public long FileSize { get; set; }
+
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public bool Is4Id { get; set; }
+
+        [DataMember]
+        public bool IsBlockedByDependency { get; set; }
+
+        [DataMember]
+        public bool IsUpdate { get; set; }
+
+        [DataMember]
+        public int LearnMoreRecordId { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string PreInstallMessage { get; set; }
+
+        [DataMember]
+        public bool PreviouslyDownloaded { get; set; }
+
+        [DataMember]
+        public string ReleaseDate { get; set; }
+
+        [DataMember]
+        public bool RequirePreInstallOptIn { get; set; }
+
+        [DataMember]
+        public bool ShowMessagePreInstall { get; set; }
+
+        [DataMember]
+        public string UnmodifiedVersion { get; set; }
+
+        [DataMember]
+        public bool UpdateAllowed { get; set; }
+
+        [DataMember]
+        public string Version { get; set; }
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [DataContract(Name = "DownloadStatus", Namespace = "http://schemas.datacontract.org/2004/07/DSARestService.ClientModels")]
     public class DownloadStatus
     {
-        [DataMember] public long BytesDownloaded { get; set; }
-        [DataMember] public int Id { get; set; }
-        [DataMember] public long Size { get; set; }
-        [DataMember] public int Status { get; set; }
+        [DataMember]
+        public long BytesDownloaded { get; set; }
+
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public long Size { get; set; }
+
+        [DataMember]
+        public int Status { get; set; }
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [DataContract(Name = "InstallStatus", Namespace = "http://schemas.datacontract.org/2004/07/DSARestService.ClientModels")]
     public class InstallStatus
     {
-        [DataMember] public int Id { get; set; }
-        [DataMember] public int Status { get; set; }
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public int Status { get; set; }
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [DataContract(Name = "IsLatestResult", Namespace = "http://schemas.datacontract.org/2004/07/DSARestService.ClientModels")]
     public class IsLatestResult
     {
-        [DataMember] public string CurrentVersion { get; set; }
-        [DataMember] public bool IsLatest { get; set; }
-        [DataMember] public string LatestVersion { get; set; }
+        [DataMember]
+        public string CurrentVersion { get; set; }
+
+        [DataMember]
+        public bool IsLatest { get; set; }
+
+        [DataMember]
+        public string LatestVersion { get; set; }
     }
 }

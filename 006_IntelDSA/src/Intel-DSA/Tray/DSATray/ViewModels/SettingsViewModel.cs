@@ -58,6 +58,7 @@ namespace DSATray.ViewModels
             BrowseLogDirectoryCommand = new RelayCommand(_ => LogDirectory = _directorySelector.GetDirectory(LogDirectory) ?? LogDirectory);
             BrowseDownloadDirectoryCommand = new RelayCommand(_ => DownloadDirectory = _directorySelector.GetDirectory(DownloadDirectory) ?? DownloadDirectory);
             SaveCommand = new RelayCommand(window => Save((Window)window));
+            CancelCommand = new RelayCommand(window => ((Window)window)?.Close());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -106,6 +107,8 @@ namespace DSATray.ViewModels
         public ICommand BrowseDownloadDirectoryCommand { get; }
 
         public ICommand SaveCommand { get; }
+
+        public ICommand CancelCommand { get; }
 
         private void Save(Window window)
         {
