@@ -6,6 +6,7 @@ using DSACore.Refactor.Controllers;
 using DSACore.Refactor.Controllers.Computer;
 using DSADownloadCenter;
 using DSAUtility;
+using DSASharedCore.Controllers.Computer;
 using Xunit;
 
 namespace DSA.Tests
@@ -59,6 +60,19 @@ namespace DSA.Tests
             Assert.Contains("Intel Graphics Driver", File.ReadAllText(SystemReportController.GetInstance().ReportFilePath));
             var inventory = new SystemInventoryController(new SystemGatherController()) { SystemInventory = result.SystemInventory };
             Assert.Equal("Intel(R) Client Systems", inventory.GetManufacturer());
+        }
+
+        [Fact]
+        public void AFilteredWmiSearchLeavesTheClassWhole()
+        {
+            var wmi = new WmiSearchController();
+            var devices = wmi.SearchClass("Win32_PnPSignedDriver").Instances.Count;
+
+            var display = wmi.SearchClass(WmiSearchController.DEFAULT_NAMESPACE, "Win32_PnPSignedDriver", "DeviceClass", "DISPLAY");
+
+            Assert.Single(display.Instances);
+            Assert.True(devices > 1);
+            Assert.Equal(devices, wmi.SearchClass("Win32_PnPSignedDriver").Instances.Count);
         }
 
         [Fact]

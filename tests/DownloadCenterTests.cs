@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using DSADownloadCenter;
 using Xunit;
@@ -131,7 +133,17 @@ namespace DSA.Tests
             var original = controller.ReadDSAManifestFromXml(Node(GoodManifest), new List<string>());
 
             var document = controller.DSAManifestToXmlDocument(original);
-            var copy = controller.ReadDSAManifestFromXml(document.DocumentElement["Manifest"], new List<string>());
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB"); // a day-first culture reads the dates back
+            Manifest copy;
+            try
+            {
+                copy = controller.ReadDSAManifestFromXml(document.DocumentElement["Manifest"], new List<string>());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             Assert.Equal("Manifests", document.DocumentElement.Name);
             Assert.Equal(original.RecordId, copy.RecordId);

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using DSAUtility;
 using Xunit;
 
@@ -76,6 +79,39 @@ namespace DSA.Tests
             Assert.Equal(FileHelper.PathSafetyEnum.Unsafe, helper.IsDirectorySafe(Path.Combine(_folder, "absent")));
             Assert.True(helper.CreateSafeDirectory(Path.Combine(_folder, "new", "sub")));
             Assert.False(helper.CreateSafeDirectory(folderLink));
+        }
+
+        [Fact]
+        public void AFetchThatSucceedsOnItsRetryReportsNoError()
+        {
+            TestSetup.UseRunLog();
+            WebRequest.DefaultWebProxy = new WebProxy();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                foreach (var status in new[] { 503, 200 })
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = status;
+                    using (var writer = new StreamWriter(context.Response.OutputStream))
+                    {
+                        writer.Write("<Records />");
+                    }
+                }
+            });
+
+            var document = DsaUtility.Web.GetXmlDocument(new Uri($"http://127.0.0.1:{port}/retried.xml"), "test", out var error);
+            server.Wait(5000);
+            listener.Stop();
+
+            Assert.Equal("Records", document?.DocumentElement.Name);
+            Assert.Null(error);
         }
 
         [Fact]

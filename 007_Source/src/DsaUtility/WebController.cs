@@ -253,6 +253,7 @@ namespace DSAUtility
                 try
                 {
                     result = ExecuteGetXmlDocument(uri, userAgent, null);
+                    error = null;
                 }
                 catch (Exception ex)
                 {
@@ -289,6 +290,7 @@ namespace DSAUtility
                 try
                 {
                     result = ExecuteGetJson(uri, userAgent, null);
+                    error = null;
                 }
                 catch (WebException ex)
                 {

@@ -228,6 +228,7 @@ namespace DSAUtility
                 try
                 {
                     xmlDoc = ExecuteGetXmlDocument(uri, userAgent, null);
+                    error = null;
                 }
                 catch (Exception ex)
                 {
@@ -273,6 +274,7 @@ namespace DSAUtility
                 try
                 {
                     json = ExecuteGetJson(uri, userAgent, null);
+                    error = null;
                 }
                 catch (WebException webEx)
                 {

@@ -109,7 +109,7 @@ namespace DSADownloadCenter
             {
                 try
                 {
-                    value = DateTime.Parse(xmlNode.InnerText.Trim());
+                    value = DateTime.Parse(xmlNode.InnerText.Trim(), new CultureInfo("en-US"));
                     return true;
                 }
                 catch

@@ -231,9 +231,9 @@ namespace DSASharedCore.Controllers.Computer
 
         foreach (FileSystemAccessRule rule in rules)
         {
-          if (currentUser.Groups != null && (currentUser.Groups.Contains(rule.IdentityReference) &&
+          if ((rule.IdentityReference == currentUser.User || (currentUser.Groups != null && currentUser.Groups.Contains(rule.IdentityReference))) &&
                                              (permission & rule.FileSystemRights) == permission &&
-                                             rule.AccessControlType == AccessControlType.Allow))
+                                             rule.AccessControlType == AccessControlType.Allow)
           {
             return true;
           }

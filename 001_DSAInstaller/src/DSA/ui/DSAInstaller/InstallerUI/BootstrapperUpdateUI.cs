@@ -43,7 +43,10 @@ namespace BootstrapperUpdateUI
             catch (Exception e)
             {
                 Engine.Log(LogLevel.Error, $"Exception opening first window {e}");
-                Dispatcher.Run();
+                if (_installerMainWindow != null && _installerMainWindow.IsVisible)
+                {
+                    Dispatcher.Run();
+                }
                 Engine.Quit(e.HResult);
             }
         }

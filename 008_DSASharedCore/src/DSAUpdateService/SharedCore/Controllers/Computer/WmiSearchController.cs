@@ -158,7 +158,7 @@ namespace DSASharedCore.Controllers.Computer
         {
             TraceMethodStart($"namespaceName: {namespaceName}, className: {className}, filterProperty: {filterProperty}, filterValue: {filterValue}, filterMatch: {filterMatch}, instanceNameProperty: {instanceNameProperty}");
 
-            WmiClass returnValue = SearchClass(namespaceName, className, instanceNameProperty);
+            WmiClass returnValue = new WmiClass(SearchNamespace(namespaceName), className, instanceNameProperty);
 
             if(!string.IsNullOrWhiteSpace(filterProperty) && !string.IsNullOrWhiteSpace(filterValue) && returnValue != null)
             {
