@@ -44,39 +44,6 @@ namespace DSADownloadCenter
             return product;
         }
 
-        public DownloadCenterProduct GetProductFromModel2(string alias, string language, out List<string> messages, DownloadCenterTypes.Environment environment = DownloadCenterTypes.Environment.Production)
-        {
-            TraceMethodStart($"alias: {alias}, language: {language}, environment: {environment}");
-
-            messages = new List<string>();
-            DownloadCenterProduct product = null;
-
-            if (string.IsNullOrWhiteSpace(alias))
-            {
-                messages.Add(Resources.Errors.MissingAlias);
-            }
-            else
-            {
-                string path = string.Format(Resources.Settings.DownloadCenterGetProductsByAliasV1Api, alias);
-                Uri uri = ConstructDownloadCenterUri(environment, language, path);
-                string errorMessage;
-                var document = DsaUtility.Web.GetXmlDocument(uri, this.UserAgent, out errorMessage);
-
-                if (document != null)
-                {
-                    var productController = new DownloadCenterProductController();
-                    product = productController.ReadDownloadCenterProductFromXml(document.DocumentElement, messages);
-                }
-                else
-                {
-                    messages.Add(Resources.Errors.ApiError + " " + errorMessage);
-                }
-            }
-
-            TraceMethodEnd($"{product}, {messages}");
-            return product;
-        }
-
         /// <summary>
         /// Get a list of downloaded from the Download Center when given a language code.
         /// </summary>
@@ -142,61 +109,6 @@ namespace DSADownloadCenter
             return errorFlag ? null : downloadCenterRecords;
         }
 
-        public List<DownloadCenterRecord> GetDownloads2(int? osId, int? productId, string language, out List<string> messages, DownloadCenterTypes.Environment environment)
-        {
-            TraceMethodStart($"osId: {osId}, productId: {productId}, language: {language}, environment: {environment}");
-
-            string path;
-            if (!productId.HasValue && !osId.HasValue)
-            {
-                path = Resources.Settings.DownloadCenterGetDownloadsV1Api;
-            }
-            else if (!productId.HasValue)
-            {
-                path = string.Format(Resources.Settings.DownloadCenterGetDownloadsByOsV1Api, osId.Value);
-            }
-            else if (!osId.HasValue)
-            {
-                path = string.Format(Resources.Settings.DownloadCenterGetDownloadsByProductV1Api, productId.Value);
-            }
-            else
-            {
-                path = string.Format(Resources.Settings.DownloadCenterGetDownloadsByOsAndProductV1Api, osId, productId.Value);
-            }
-
-            messages = new List<string>();
-            var errorFlag = false;
-            var downloadCenterRecords = new List<DownloadCenterRecord>();
-
-            Uri uri = ConstructDownloadCenterUri(environment, language, path);
-            string errorMessage;
-            var document = DsaUtility.Web.GetXmlDocument(uri, this.UserAgent, out errorMessage);
-
-            if (document?.DocumentElement != null)
-            {
-                var controller = new DownloadCenterRecordController();
-                foreach (XmlNode recordXmlNode in document.DocumentElement.ChildNodes)
-                {
-                    var record = controller.ReadDownloadCenterRecordFromXml(recordXmlNode, messages);
-                    if (record != null)
-                    {
-                        record.Language = language;
-                        downloadCenterRecords.Add(record);
-                    }
-                    else
-                    {
-                        errorFlag = true;
-                    }
-                }
-            }
-            else
-            {
-                messages.Add(Resources.Errors.ApiError + " " + errorMessage);
-            }
-
-            TraceMethodEnd($"Retrieved {downloadCenterRecords.Count} download center records (errorFlag == {errorFlag})");
-            return errorFlag ? null : downloadCenterRecords;
-        }
         public Dictionary<int, Manifest> GetAllManifests(string allManifestsUrl, out List<string> messages)
         {
             TraceMethodStart("allManifestsUrl: " + allManifestsUrl);

@@ -332,12 +332,12 @@ namespace DSADownloadCenter
         {
             XmlController xmlController = new XmlController();
 
-            XmlNode manifestNode = document.CreateElement("Manifest");
+            XmlElement manifestNode = document.CreateElement("Manifest");
 
-            xmlController.AddAttribute(document, (XmlElement)manifestNode, "CreatedDate", (manifest.CreatedDate ?? DateTime.UtcNow).ToString("o"));
-            xmlController.AddAttribute(document, (XmlElement)manifestNode, "CreatedByUser", manifest.CreatedByUser);
-            xmlController.AddAttribute(document, (XmlElement)manifestNode, "CreatedByTool", manifest.CreatedByTool);
-            xmlController.AddAttribute(document, (XmlElement)manifestNode, "CreatedByToolVersion", manifest.CreatedByToolVersion);
+            xmlController.AddAttribute(document, manifestNode, "CreatedDate", (manifest.CreatedDate ?? DateTime.UtcNow).ToString("o"));
+            xmlController.AddAttribute(document, manifestNode, "CreatedByUser", manifest.CreatedByUser);
+            xmlController.AddAttribute(document, manifestNode, "CreatedByTool", manifest.CreatedByTool);
+            xmlController.AddAttribute(document, manifestNode, "CreatedByToolVersion", manifest.CreatedByToolVersion);
             manifestNode.AppendChild(xmlController.IntValueAsXmlNode(document, "RecordId", manifest.RecordId));
             manifestNode.AppendChild(xmlController.StringValueAsXmlNode(document, "CommandParameters", manifest.CommandParameters));
             manifestNode.AppendChild(xmlController.StringValueAsXmlNode(document, "Reboot", manifest.Reboot.ToString()));
