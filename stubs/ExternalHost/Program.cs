@@ -1,4 +1,4 @@
-// Stand-in for IIS, which hosts the external service (003_External: External.svc, Web.config) and which
+// Stand-in for IIS, which hosts the external service (src/DSAExternalService: External.svc, Web.config) and which
 // cannot be had here: it opens a ServiceHost for DSAExternalService.External with Web.config's endpoint
 // (basicHttpBinding, IExternal) at http://localhost:28387/External.svc (App.config), logging where
 // DSA logs, until Enter is pressed (or, without a console, until the process is stopped).

@@ -50,8 +50,8 @@ namespace DSAExternalService
                 var detectionController = new DetectionController(deviceController, driverController);
                 session.SessionData.DetectionResult = detectionController.DetectProductsAndDrivers(userLanguage, true);
                 if (string.IsNullOrWhiteSpace(session.SessionData.SessionDownloadDirectory)) { throw new ArgumentException("unknown session download directory"); }
-                var AvailableSoftwareController = new DSACore.Refactor.Controllers.AvailableSoftwareController();
-                AvailableSoftwareController.SetPreviouslyDownloadedState(session.SessionData.DetectionResult.AvailableSoftware, session.SessionData.SessionDownloadDirectory); // mark any that have already been downloaded
+                var availableSoftwareController = new DSACore.Refactor.Controllers.AvailableSoftwareController();
+                availableSoftwareController.SetPreviouslyDownloadedState(session.SessionData.DetectionResult.AvailableSoftware, session.SessionData.SessionDownloadDirectory); // mark any that have already been downloaded
 
                 // transform the available software objects from Session.DetectionResult to those used by DSARestService to maintain separation between DSACore and WCF objects
                 DetectionResult wcfDetectionResult = new DetectionResult();
