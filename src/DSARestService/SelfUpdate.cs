@@ -42,7 +42,7 @@ namespace DSARestService
             var factory = new ChannelFactory<IUpdate>("*");
             try
             {
-                var result = (SelfUpdateResult)(int)factory.CreateChannel().SelfUpdate();
+                var result = (SelfUpdateResult)factory.CreateChannel().SelfUpdate();
                 factory.Close();
                 TraceMethodEnd($"{result}");
                 return result;

@@ -129,8 +129,8 @@ namespace DSARestService
 
                 if (device.UpdatedDriver.Is4Id){
                     OemSupportController oemSupportController = new OemSupportController();
-                    SystemInventoryController oemController = new SystemInventoryController(new SystemGatherController()) { SystemInventory = session.SessionData.DetectionResult.SystemInventory };
-                    OemSupport oem = oemSupportController.GetManufacturer(oemController.GetManufacturer());
+                    SystemInventoryController systemInventoryController = new SystemInventoryController(new SystemGatherController()) { SystemInventory = session.SessionData.DetectionResult.SystemInventory };
+                    OemSupport oem = oemSupportController.GetManufacturer(systemInventoryController.GetManufacturer());
                     if (oem != null)
                     {
                         result["ManufacturerName"] = oem.ManufacturerName;
