@@ -9,7 +9,7 @@ namespace DSAServiceHelper {
     internal class Install : LoggingBaseClass {
         internal int Start(ulong sessionId, int downloadCenterRecordId) {
             TraceMethodStart(string.Format("sessionId: {0}, downloadCenterRecordId: {1}", sessionId, downloadCenterRecordId), "Start");
-            int exitCode = -1;
+            int exitCode = Program.ERROR_EXIT_CODE;
             InstallDetail installDetail;
             using (DsaClient client = new DsaClient()) {
                 installDetail = client.GetInstallDetail(sessionId, downloadCenterRecordId);
