@@ -12,12 +12,12 @@ namespace DSATray.Notifications
         public override void OnActivated(string arguments, NotificationUserInput userInput, string appUserModelId)
         {
             DsaUtility.Logging.TraceInformation("Notification handler triggered", GetType(), "", "OnActivated");
-            // When the Digital Security Advisor toast notification is activated, open the Digital Security Advisor page.
-            System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            // When the DSA toast notification is activated, open the DSA web page.
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 System.Diagnostics.Process.Start(Common.IsProdBuild() ? Resources.Resources.DsaUrl : Resources.Resources.DsaBetaUrl);
                 DsaUtility.Logging.TraceInformation("Started scan from notification", GetType(), "", "OnActivated");
-            }));
+            });
         }
     }
 }

@@ -12,12 +12,12 @@ namespace DSATray
         /// <returns>True if the Data Collection Agent is available</returns>
         public static bool IsDcaAvailable()
         {
-            var DCAExePath = DcaExecutablePath();
-            if (string.IsNullOrWhiteSpace(DCAExePath))
+            var dcaExePath = DcaExecutablePath();
+            if (string.IsNullOrWhiteSpace(dcaExePath))
             {
                 return false;
             }
-            return File.Exists(DCAExePath);
+            return File.Exists(dcaExePath);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace DSATray
         /// <returns>The full path to the Data Collection Agent executable</returns>
         public static string DcaExecutablePath()
         {
-            string DCAExePath = null;
+            string dcaExePath = null;
             try
             {
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
@@ -35,7 +35,7 @@ namespace DSATray
                     {
                         if (key != null)
                         {
-                            DCAExePath = key.GetValue(null)?.ToString();
+                            dcaExePath = key.GetValue(null)?.ToString();
                         }
                     }
                 }
@@ -44,7 +44,7 @@ namespace DSATray
             {
                 DSAUtility.DsaUtility.Logging.TraceError(e, typeof(DcaHelper));
             }
-            return DCAExePath;
+            return dcaExePath;
         }
     }
 }
