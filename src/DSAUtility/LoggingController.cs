@@ -522,23 +522,23 @@ namespace DSAUtility
 
         private void WriteFailedLog(string loggingDirectory, string message, string severity, string logFailureMessage, string filenameWithLogExtension)
         {
-            var stringWriter = new StringBuilder();
+            var logText = new StringBuilder();
             // include the log header which includes details like which method and class generated this
-            stringWriter.AppendLine(LOG_HEADER);
+            logText.AppendLine(LOG_HEADER);
 
             if (logFailureMessage != null)
             {
-                stringWriter.AppendLine(
+                logText.AppendLine(
                     $"{DateTime.Now}\tError\t{FormatMessage("Failed logging (next line: log failure reason, 2nd line: message that failed to get written)", GetType(), "", "")}");
-                stringWriter.AppendLine($"{DateTime.Now}\tError\t{FormatMessage(logFailureMessage, GetType(), "", "")}");
+                logText.AppendLine($"{DateTime.Now}\tError\t{FormatMessage(logFailureMessage, GetType(), "", "")}");
             }
 
-            stringWriter.AppendLine($"{DateTime.Now}\t{severity}\t{message}");
+            logText.AppendLine($"{DateTime.Now}\t{severity}\t{message}");
 
             var filePath = Path.Combine(loggingDirectory, filenameWithLogExtension);
             if (!File.Exists(filePath))
             {
-                File.WriteAllText(filePath, stringWriter.ToString());
+                File.WriteAllText(filePath, logText.ToString());
             }
         }
         #endregion
