@@ -174,7 +174,7 @@ namespace BootstrapperUpdateUI.ViewModels
                 _bootstrapper.Engine.Log(LogLevel.Standard, "Running in silent mode");
 
                 // Silent uninstallation
-                if (LaunchAction.Uninstall == _bootstrapper.Command.Action)
+                if (LaunchAction.Uninstall == _bootstrapper.Command.Action && e.Status >= 0)
                 {
                     if (_installState == InstallState.Uninstalling || _installState == InstallState.OlderVersion)
                     {
@@ -363,7 +363,10 @@ namespace BootstrapperUpdateUI.ViewModels
         {
             lock (this)
             {
-                _preCancelInstallState = _installState;
+                if (_installState != InstallState.CancellationPending)
+                {
+                    _preCancelInstallState = _installState;
+                }
                 _installState = InstallState.CancellationPending;
             }
         }
