@@ -158,7 +158,7 @@ namespace DSADownloadCenter
                     }
                     else
                     {
-                        messageList.Add(string.Format(Resources.Warnings.FileOsIdWarning, os));
+                        messageList.Add(string.Format(Resources.Warnings.FileOsIdWarning, xmlNode.InnerText));
                     }
                 }
             }

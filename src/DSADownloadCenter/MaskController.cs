@@ -70,7 +70,7 @@ namespace DSADownloadCenter
                 return false;
             }
 
-            Regex regex = new Regex("(?:^| )[\\d]+(?:\\.[\\d]+)*(?: |$)");
+            Regex regex = new Regex("^ *[\\d]+(?:\\.[\\d]+)* *$");
             return regex.IsMatch(input);
         }
 

@@ -167,7 +167,7 @@ namespace DSADownloadCenter.Refactor
 					}
 					else
 					{
-						messageList.Add(string.Format(Warnings.FileOsIdWarning, operatingSystem));
+						messageList.Add(string.Format(Warnings.FileOsIdWarning, osXmlNode.InnerText));
 					}
 				}
 			}
