@@ -25,7 +25,7 @@ namespace DSARestService
                     return V1Dispatch(method);
                 }
 
-                return new ApiResponse(404, $"Dispatcher.Dispatch: API version ${method.Version} not supported");
+                return new ApiResponse(404, $"Dispatcher.Dispatch: API version {method.Version} not supported");
             }
             catch (Exception e)
             {
