@@ -108,6 +108,7 @@ namespace DSAServiceHelper {
                     try {
                         using (factory = new ChannelFactory<ITray>(new ServiceEndpoint(ContractDescription.GetContract(typeof(ITray)), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), new EndpointAddress("net.pipe://localhost/dsatray/tray")))) {
                             factory.CreateChannel().Stop();
+                            exitCode = 0;
                         }
                     } catch (Exception ex) {
                         DsaUtility.Logging.TraceError("Failed to stop tray", ex, typeof(Program), "", "Main");
