@@ -91,7 +91,10 @@ namespace DSATray
             }
             
             InitApplication();
-            InitTrayWcfHost();
+            if (_logInitialized)
+            {
+                InitTrayWcfHost();
+            }
         }
 
         protected override void OnExit(ExitEventArgs e)
@@ -139,6 +142,10 @@ namespace DSATray
         private void InitApplication()
         {
             InitLogging();
+            if (!_logInitialized)
+            {
+                return;
+            }
             SetCulture();
 
             if (DSAUtility.Common.IsWin10)
@@ -189,6 +196,7 @@ namespace DSATray
             if(!successGetStorageDirectory)
             {
                 Application.Current.Shutdown();
+                return;
             }
             DsaUtility.Logging.Initialize(storageDirectory, "Tray.log", false, false);
             _logInitialized = true;
