@@ -417,7 +417,7 @@ namespace DSAUtility
                 BackupLog();
 
                 // Reinitialize the file and trace listener
-                InitializeTraceListener(false);
+                InitializeTraceListener(MirrorToConsole);
             }
         }
 

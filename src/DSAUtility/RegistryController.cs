@@ -176,7 +176,11 @@ namespace DSAUtility
 
         public void DeleteInstallStates()
         {
-            var valueNames = GetRegistryKey(RegistryHive.LocalMachine, @"Software\Intel\Driver and Support Assistant\Available Updates")?.GetValueNames();
+            string[] valueNames;
+            using (var key = GetRegistryKey(RegistryHive.LocalMachine, @"Software\Intel\Driver and Support Assistant\Available Updates"))
+            {
+                valueNames = key?.GetValueNames();
+            }
             if (valueNames == null)
             {
                 return;
@@ -258,9 +262,12 @@ namespace DSAUtility
         {
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                if (baseKey.OpenSubKey(registrySubKey) == null)
+                using (RegistryKey subKey = baseKey.OpenSubKey(registrySubKey))
                 {
-                    baseKey.CreateSubKey(registrySubKey);
+                    if (subKey == null)
+                    {
+                        baseKey.CreateSubKey(registrySubKey).Dispose();
+                    }
                 }
             }
         }
