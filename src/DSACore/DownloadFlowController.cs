@@ -106,8 +106,10 @@ namespace DSACore
 
         private void Start(DownloadProgress progress)
         {
+            // A download started again waits until the record's previous download has stopped writing its file
+            DownloadProgressByRecordId.TryGetValue(progress.Software.RecordId, out var previous);
             DownloadProgressByRecordId[progress.Software.RecordId] = progress;
-            Task.Run(() => Download(progress));
+            progress.Task = (previous?.Task ?? Task.CompletedTask).ContinueWith(_ => Download(progress), TaskScheduler.Default);
         }
 
         private void Download(DownloadProgress progress)
@@ -219,5 +221,7 @@ namespace DSACore
         internal ManualResetEventSlim Gate { get; } = new ManualResetEventSlim(true);
 
         internal CancellationTokenSource Cancellation { get; } = new CancellationTokenSource();
+
+        internal Task Task { get; set; }
     }
 }

@@ -539,7 +539,7 @@ namespace DSAUtility
             {"en-TV", "xa/en"},
             {"en-VU", "xa/en"},
             {"en-WS", "xa/en"},
-            {"en-VA", "ca/en"},
+            {"en-CA", "ca/en"},
             {"en-GB", "uk/en"},
             {"en-IN", "in/en"},
             {"en-PK", "in/en"},

@@ -423,7 +423,7 @@ namespace DSASharedCore.Controllers
                 catch { }
                 BackupLog();
 
-                InitializeTraceListener(false);
+                InitializeTraceListener(MirrorToConsole);
             }
         }
 

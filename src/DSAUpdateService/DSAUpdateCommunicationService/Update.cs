@@ -104,13 +104,15 @@ namespace DSAUpdateCommunicationService
         {
             try
             {
-                if (Process.Start(installerFilename, "-install -q -norestart") == null)
+                var process = Process.Start(installerFilename, "-install -q -norestart");
+                if (process == null)
                 {
                     DsaUtility.Logging.TraceError("Process.Start returned null for " + installerFilename, GetType(), "", nameof(Install));
                     return SelfUpdateResult.FailedToStartInstaller;
                 }
                 else
                 {
+                    process.Dispose();
                     DsaUtility.Logging.TraceInformation("Started " + installerFilename, GetType(), "", nameof(Install));
                     return SelfUpdateResult.Success;
                 }

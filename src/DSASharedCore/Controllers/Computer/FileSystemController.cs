@@ -194,7 +194,7 @@ namespace DSASharedCore.Controllers.Computer
     {
       try
       {
-        Directory.CreateDirectory(Path.Combine(directory, "Temp")).Delete();
+        Directory.CreateDirectory(Path.Combine(directory, Path.GetRandomFileName())).Delete();
 
         // Final test to ensure we can CREATE FILE not just create directory.
         var tempFile = Path.GetRandomFileName();

@@ -102,9 +102,12 @@ namespace DSASharedCore.Controllers.Computer
         RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64
           : RegistryView.Registry32))
       {
-        if (registryView.OpenSubKey(registrySubKey) == null)
+        using (var subKey = registryView.OpenSubKey(registrySubKey))
         {
-          registryView.CreateSubKey(registrySubKey);
+          if (subKey == null)
+          {
+            registryView.CreateSubKey(registrySubKey).Dispose();
+          }
         }
       }
     }
@@ -276,10 +279,11 @@ namespace DSASharedCore.Controllers.Computer
     //When service starts first time, we don't want to leave our driver events incomplete.
     public void DeleteInstallStates(uint telemetrySessionId, TelemetryHandledExceptionKindEnum exceptionKind)
     {
-      var collectionKey =
+      string[] collectionKeyValues;
+      using (var collectionKey =
         GetRegistryKey(RegistryHive.LocalMachine,
-          @"Software\Intel\Driver and Support Assistant\Available Updates");
-      var collectionKeyValues = collectionKey?.GetValueNames();
+          @"Software\Intel\Driver and Support Assistant\Available Updates"))
+        collectionKeyValues = collectionKey?.GetValueNames();
       if (collectionKeyValues == null) return;
 
       foreach (var valueName in collectionKeyValues)

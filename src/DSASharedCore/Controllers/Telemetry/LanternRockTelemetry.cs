@@ -229,15 +229,17 @@ namespace DSASharedCore.Controllers.Telemetry
 
             // If sessionId is not found, then session was not created - 
             // possibly due to opt-in error.
-            if (!_sessions.ContainsKey(sessionId))
+            Intel.TelemetrySession session;
+            lock (_sessionIdGenerationLock)
             {
-                return;
+                if (!_sessions.TryGetValue(sessionId, out session))
+                {
+                    return;
+                }
             }
 
             // If we get here we know we don't have to re-verify 
             // opt-in status because we validated the sessionId.
-
-            Intel.TelemetrySession session = _sessions[sessionId];
 
             try
             {
@@ -281,12 +283,14 @@ namespace DSASharedCore.Controllers.Telemetry
 
             // If sessionId is not found, then session was not created - 
             // possibly due to opt-in error.
-            if (!_sessions.ContainsKey(sessionId))
+            Intel.TelemetrySession session;
+            lock (_sessionIdGenerationLock)
             {
-                return false;
+                if (!_sessions.TryGetValue(sessionId, out session))
+                {
+                    return false;
+                }
             }
-
-            Intel.TelemetrySession session = _sessions[sessionId];
 
             try
             {
@@ -308,12 +312,14 @@ namespace DSASharedCore.Controllers.Telemetry
 
             // If sessionId is not found, then session was not created - 
             // possibly due to opt-in error.
-            if (!_sessions.ContainsKey(sessionId))
+            Intel.TelemetrySession session;
+            lock (_sessionIdGenerationLock)
             {
-                return false;
+                if (!_sessions.TryGetValue(sessionId, out session))
+                {
+                    return false;
+                }
             }
-
-            Intel.TelemetrySession session = _sessions[sessionId];
 
             try
             {
@@ -439,7 +445,11 @@ namespace DSASharedCore.Controllers.Telemetry
         private Dictionary<string, string> ConvertDictionary<T>(Dictionary<T, BaseDetailValue> details)
         {
             if (details == null)
-                return null;
+            {
+                if (typeof(T) != typeof(TelemetryEventDetail))
+                    return null;
+                details = new Dictionary<T, BaseDetailValue>();
+            }
 
             var newDictionary = new Dictionary<string, string>(details.Count);
             foreach (var detail in details.Keys)

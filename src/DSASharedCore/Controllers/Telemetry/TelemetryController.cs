@@ -272,7 +272,7 @@ namespace DSASharedCore.Controllers.Telemetry
             }
             catch
             {
-                getOperatingSystem = true;
+                getOperatingSystem = false;
             }
             if (getOperatingSystem)
             {
