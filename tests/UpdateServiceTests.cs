@@ -49,7 +49,7 @@ namespace DSA.Tests
 
             Assert.Equal((int)DSACore.SelfUpdateResult.Success, response.Value<int>("Response"));
             var installerLog = Path.Combine(_services.Temp, "IDSAUpdate.exe.log");
-            RunningServices.WaitUntil(() => File.Exists(installerLog));
+            RunningServices.WaitUntil(() => File.Exists(installerLog) && new FileInfo(installerLog).Length > 0);
             Assert.Contains("\t-install -q -norestart\t0", File.ReadAllText(installerLog));
         }
 
